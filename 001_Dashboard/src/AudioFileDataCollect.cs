@@ -1,0 +1,52 @@
+namespace Dashboard
+{
+    /// <summary>
+    /// Feeds telemetry frames decoded from an audio file into DataCollect.
+    /// </summary>
+    public class AudioFileDataCollect : DataCollect
+    {
+        public AudioFileDataCollect()
+        {
+            // These handlers are static events and are attached once per instance, so every
+            // additional instance adds another pair of handlers.
+            AudioLib.Decode.OnDataReceived += DecodeDataReceived;
+            AudioLib.Decode.OnDataStopped += DecodeDataStopped;
+        }
+
+        private void DecodeDataStopped(int reasonCode)
+        {
+            
+        }
+
+        /// <summary>
+        /// Each step runs only if the one before it succeeded, and the first false result is
+        /// returned. Decoding starts last, after the base collector is ready.
+        /// </summary>
+        public override bool Initialise(string audioFileName)
+        {
+            bool flag = base.Initialise();
+
+            if (flag)
+            {
+                flag = AudioLib.Decode.Initialize();
+                if (flag)
+                {
+                    flag = AudioLib.Decode.Start(audioFileName);
+                }
+            }
+
+            return flag;
+        }
+
+        protected void DecodeDataReceived(byte[] decodeData, float frequency, int errorCount)
+        {
+            AddData(decodeData, frequency, errorCount);
+        }
+
+        public override bool Shutdown()
+        {
+            AudioLib.Decode.Stop();
+            return base.Shutdown();
+        }
+    }
+}
