@@ -90,7 +90,15 @@ namespace Dashboard
             NotifyPropertyChanged(String.Empty);
         }
 
-
+        internal void Clear()
+        {
+            lock (packets)
+            {
+                packets.Clear();
+                debugFitter = new FitterDebug();
+            }
+            NotifyPropertyChanged(String.Empty);
+        }
 
 
 

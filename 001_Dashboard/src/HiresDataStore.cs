@@ -141,11 +141,11 @@ namespace Dashboard
                 else
                 {
                     // The piece is skipped so the read position moves on to the next entry's data.
-                    if (length * 8 > payload.Length)
+                    if (payload.Position + length > payload.Length)
                     {
                         break;
                     }
-                    payload.Position += length * 8;
+                    payload.Position += length;
                 }
                 // The id is also dropped from the hashtable so both stay bounded. A late piece for
                 // an evicted id starts a new incomplete sample.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel; // INotifyPropertyChanged implementation
-using Telemetry;
+using static Dashboard.Telemetry;
 
 namespace Dashboard
 {

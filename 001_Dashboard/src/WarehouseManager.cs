@@ -167,6 +167,34 @@ namespace Dashboard
             }
         }
 
+        /// <summary>
+        /// Asks the server named in the settings (JY1WarehouseUrl + "/api/revision/") for the
+        /// newest program revision. Returns it trimmed, or null when the server cannot be asked
+        /// or gives no revision.
+        /// </summary>
+        public string GetNewestRevision()
+        {
+            try
+            {
+                String ServerURL = Dashboard.Properties.Settings.Default.JY1WarehouseUrl.Trim() + "/api/revision/";
+
+                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(ServerURL);
+                wr.Method = "GET";
+                wr.Timeout = 10000;
+
+                using (HttpWebResponse response = (HttpWebResponse)wr.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    string revision = reader.ReadToEnd().Trim();
+                    return (revision.Length > 0) ? revision : null;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         private byte[] CalculateDigest(String HexString, String AuthCode)
         {
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();

@@ -173,7 +173,7 @@ namespace Dashboard
             }
 
             sampleNumber = (UInt32) (96 - frameId * 8 - frameSampleNumber);
-            offset = 0;
+            offset = (uint)frameSampleNumber * 25;
             length = 25;
             if ((sampleNumber != 0) || (offset != 0) || (length != 0))
             {
