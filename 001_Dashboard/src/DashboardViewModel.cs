@@ -31,7 +31,7 @@ namespace Dashboard
         private long lastFrameIndex = -1;
         private FileStream diskWriter;
         private WarehouseManager warehouse;
-        private string dongleDetected = string.Empty;
+        private string dongleDetected;
         private bool showRawData;
 
         public DashboardViewModel()
@@ -45,6 +45,9 @@ namespace Dashboard
             LayoutWholeOrbit = new LayoutWholeOrbit();
             LayoutHires = new LayoutHires();
             warehouse = new WarehouseManager(this);
+            // Asked once now as well as by the window's timer, so that /autostart /source=dongle
+            // finds a dongle that is already plugged in.
+            dongleDetected = AudioLib.Dongle.Exists();
         }
 
         #region Properties
