@@ -181,8 +181,8 @@ namespace Microsoft.Research.DynamicDataDisplay
             Pen pen = new Pen(Brushes.Gray, 1);
             dc.DrawRectangle(null, pen, plotArea);
 
-            double step = NiceStep(dataRect.Width / 5);
-            foreach (double v in Ticks(dataRect.X, dataRect.Right, step))
+            double step = AxisTicks.NiceStep(dataRect.Width / 5);
+            foreach (double v in AxisTicks.Ticks(dataRect.X, dataRect.Right, step))
             {
                 double x = DataToScreen(new Point(v, 0)).X;
                 FormattedText text = Label(v, step);
@@ -190,8 +190,8 @@ namespace Microsoft.Research.DynamicDataDisplay
                 dc.DrawText(text, new Point(x - text.Width / 2, plotArea.Bottom + 5));
             }
 
-            step = NiceStep(dataRect.Height / 5);
-            foreach (double v in Ticks(dataRect.Y, dataRect.Bottom, step))
+            step = AxisTicks.NiceStep(dataRect.Height / 5);
+            foreach (double v in AxisTicks.Ticks(dataRect.Y, dataRect.Bottom, step))
             {
                 double y = DataToScreen(new Point(0, v)).Y;
                 FormattedText text = Label(v, step);
@@ -208,32 +208,6 @@ namespace Microsoft.Research.DynamicDataDisplay
                 CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
                 new Typeface(SystemFonts.MessageFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
                 10, Brushes.Gray, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-        }
-
-        private static double[] Ticks(double min, double max, double step)
-        {
-            if (!(step > 0) || double.IsInfinity(step))
-            {
-                return new double[0];
-            }
-            double first = Math.Ceiling(min / step);
-            int count = (int)Math.Min(100, Math.Floor(max / step) - first + 1);
-            double[] ticks = new double[Math.Max(0, count)];
-            for (int i = 0; i < ticks.Length; i++)
-            {
-                ticks[i] = (first + i) * step;
-            }
-            return ticks;
-        }
-
-        /// <summary>
-        /// Rounds a raw step up to 1, 2 or 5 times a power of ten.
-        /// </summary>
-        private static double NiceStep(double raw)
-        {
-            double power = Math.Pow(10, Math.Floor(Math.Log10(raw)));
-            double f = raw / power;
-            return (f < 1.5 ? 1 : f < 3.5 ? 2 : f < 7.5 ? 5 : 10) * power;
         }
 
         internal static bool IsFinite(double v)

@@ -170,8 +170,8 @@ namespace System.Windows.Controls.DataVisualization.Charting
             double right = columnLeft + AxisWidth;
             dc.DrawLine(framePen, new Point(right, plot.Top), new Point(right, plot.Bottom));
 
-            double step = NiceStep((scale.Max - scale.Min) / 5);
-            foreach (double v in Ticks(scale.Min, scale.Max, step))
+            double step = AxisTicks.NiceStep((scale.Max - scale.Min) / 5);
+            foreach (double v in AxisTicks.Ticks(scale.Min, scale.Max, step))
             {
                 double y = scale.Map(v, plot.Bottom, plot.Top);
                 FormattedText label = Text(v.ToString("F" + Decimals(step), CultureInfo.CurrentCulture));
@@ -200,9 +200,9 @@ namespace System.Windows.Controls.DataVisualization.Charting
         private void DrawXAxis(DrawingContext dc, Scale scale, bool isDate, Rect plot, Pen framePen)
         {
             double raw = (scale.Max - scale.Min) / 5;
-            double step = isDate ? DateStep(raw) : NiceStep(raw);
+            double step = isDate ? DateStep(raw) : AxisTicks.NiceStep(raw);
             string format = !isDate ? "F" + Decimals(step) : scale.Max - scale.Min < 2 * 86400 ? "HH:mm:ss" : "dd MMM HH:mm";
-            foreach (double v in Ticks(scale.Min, scale.Max, step))
+            foreach (double v in AxisTicks.Ticks(scale.Min, scale.Max, step))
             {
                 double x = scale.Map(v, plot.Left, plot.Right);
                 string text = isDate
@@ -255,32 +255,6 @@ namespace System.Windows.Controls.DataVisualization.Charting
                 FontSize, Foreground ?? Brushes.Black, VisualTreeHelper.GetDpi(this).PixelsPerDip);
         }
 
-        private static double[] Ticks(double min, double max, double step)
-        {
-            if (!(step > 0) || double.IsInfinity(step))
-            {
-                return new double[0];
-            }
-            double first = Math.Ceiling(min / step);
-            int count = (int)Math.Min(100, Math.Floor(max / step) - first + 1);
-            double[] ticks = new double[Math.Max(0, count)];
-            for (int i = 0; i < ticks.Length; i++)
-            {
-                ticks[i] = (first + i) * step;
-            }
-            return ticks;
-        }
-
-        /// <summary>
-        /// Rounds a raw step up to 1, 2 or 5 times a power of ten.
-        /// </summary>
-        private static double NiceStep(double raw)
-        {
-            double power = Math.Pow(10, Math.Floor(Math.Log10(raw)));
-            double f = raw / power;
-            return (f < 1.5 ? 1 : f < 3.5 ? 2 : f < 7.5 ? 5 : 10) * power;
-        }
-
         /// <summary>
         /// A step in seconds that falls on whole seconds, minutes, hours or days.
         /// </summary>
@@ -293,7 +267,7 @@ namespace System.Windows.Controls.DataVisualization.Charting
                     return step;
                 }
             }
-            return NiceStep(raw / 86400) * 86400;
+            return AxisTicks.NiceStep(raw / 86400) * 86400;
         }
 
         private static int Decimals(double step)
