@@ -88,6 +88,7 @@ namespace Dashboard
         {
             _samples.Clear();
             _hashSamples.Clear();
+            NotifyPropertyChanged(string.Empty);
         }
 
         public void Add(Packet packet, bool fromRecording)

@@ -72,6 +72,7 @@ namespace Dashboard
         {
             Samples.Clear();
             _hashSamples.Clear();
+            NotifyPropertyChanged(String.Empty);
         }
 
         private bool IsOldStartDateTime()
