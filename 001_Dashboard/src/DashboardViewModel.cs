@@ -17,7 +17,7 @@ namespace Dashboard
         /// <summary>
         /// The revision of this build, the one Window_Loaded records.
         /// </summary>
-        const string Revision = "1189";
+        const long Revision = 1189;
         /// <summary>
         /// Frames 0 to 23 make one cycle; the sequence number counts cycles.
         /// </summary>
@@ -106,7 +106,8 @@ namespace Dashboard
         #region Sources
         public bool StartCapture(AudioDevice inputDevice, AudioDevice outputDevice)
         {
-            return StartSource(new AudioDeviceDataCollect(false), false) && dataCollect.Initialise(inputDevice, outputDevice);
+            StartSource(new AudioDeviceDataCollect(false), false);
+            return dataCollect.Initialise(inputDevice, outputDevice);
         }
 
         public void StopCapture()
@@ -116,7 +117,8 @@ namespace Dashboard
 
         public bool StartDongleCapture(AudioDevice inputDevice, AudioDevice outputDevice)
         {
-            return StartSource(new AudioDeviceDataCollect(true), false) && dataCollect.Initialise(inputDevice, outputDevice);
+            StartSource(new AudioDeviceDataCollect(true), false);
+            return dataCollect.Initialise(inputDevice, outputDevice);
         }
 
         public void StopDongleCapture()
@@ -126,12 +128,14 @@ namespace Dashboard
 
         public bool StartAudioFileCapture(string fileName)
         {
-            return StartSource(new AudioFileDataCollect(), true) && dataCollect.Initialise(fileName);
+            StartSource(new AudioFileDataCollect(), true);
+            return dataCollect.Initialise(fileName);
         }
 
         public bool LoadSessionFromDisk(string fileName)
         {
-            return StartSource(new SessionFileDataCollect(), true) && dataCollect.Initialise(fileName);
+            StartSource(new SessionFileDataCollect(), true);
+            return dataCollect.Initialise(fileName);
         }
 
         public void StartRandomData()
@@ -149,14 +153,13 @@ namespace Dashboard
         /// Stops the running source and hooks up the new one before it is initialised, so that its
         /// first frames are not dropped.
         /// </summary>
-        private bool StartSource(DataCollect source, bool recording)
+        private void StartSource(DataCollect source, bool recording)
         {
             StopSource();
             fromRecording = recording;
             lastFrameIndex = -1;
             dataCollect = source;
             dataCollect.OnDataReceived += DataReceived;
-            return true;
         }
 
         private void StopSource()
@@ -294,7 +297,7 @@ namespace Dashboard
             {
                 MessageBox.Show("Sorry, unable to check for updates, please check the warehouse settings", "JY1-Sat Dashboard", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
-            else if (newestRevision > long.Parse(Revision))
+            else if (newestRevision > Revision)
             {
                 MessageBox.Show(string.Format("Revision {0} is available, this is revision {1}", newest, Revision), "JY1-Sat Dashboard", MessageBoxButton.OK, MessageBoxImage.Information);
             }

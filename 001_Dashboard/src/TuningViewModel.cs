@@ -23,6 +23,7 @@ namespace Dashboard
         }
 
         const int FftBins = 512;
+        static readonly AudioDevice DefaultDevice = new AudioDevice(-1, "Any", "Default Device");
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -46,8 +47,8 @@ namespace Dashboard
 
         public TuningViewModel()
         {
-            InputAudioDevices = new ObservableCollection<AudioDevice> { new AudioDevice(-1, "Any", "Default Device") };
-            OutputAudioDevices = new ObservableCollection<AudioDevice> { new AudioDevice(-1, "Any", "Default Device") };
+            InputAudioDevices = new ObservableCollection<AudioDevice> { DefaultDevice };
+            OutputAudioDevices = new ObservableCollection<AudioDevice> { DefaultDevice };
             TuningDisplayMode = TuningDisplayModeEnum.Scale48k;
             updateTimer.Interval = TimeSpan.FromMilliseconds(250);
             updateTimer.Tick += UpdateTimer_Tick;
@@ -71,7 +72,7 @@ namespace Dashboard
         /// </summary>
         public AudioDevice SelectedInputAudioDevice
         {
-            get { return selectedInput ?? InputAudioDevices.FirstOrDefault() ?? new AudioDevice(-1, "Any", "Default Device"); }
+            get { return selectedInput ?? InputAudioDevices.FirstOrDefault() ?? DefaultDevice; }
             set
             {
                 if (value != null)
@@ -84,7 +85,7 @@ namespace Dashboard
 
         public AudioDevice SelectedOutputAudioDevice
         {
-            get { return selectedOutput ?? OutputAudioDevices.FirstOrDefault() ?? new AudioDevice(-1, "Any", "Default Device"); }
+            get { return selectedOutput ?? OutputAudioDevices.FirstOrDefault() ?? DefaultDevice; }
             set
             {
                 if (value != null)

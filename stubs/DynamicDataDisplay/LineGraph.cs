@@ -13,37 +13,17 @@ namespace Microsoft.Research.DynamicDataDisplay
             "Points", typeof(PointCollection), typeof(LineGraph),
             new FrameworkPropertyMetadata(null, ChartPlotter.OnChildChanged));
 
-        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register(
-            "Stroke", typeof(Brush), typeof(LineGraph),
-            new FrameworkPropertyMetadata(Brushes.SteelBlue, FrameworkPropertyMetadataOptions.AffectsRender));
-
-        public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register(
-            "StrokeThickness", typeof(double), typeof(LineGraph),
-            new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender));
-
         public PointCollection Points
         {
             get { return (PointCollection)GetValue(PointsProperty); }
             set { SetValue(PointsProperty, value); }
         }
 
-        public Brush Stroke
-        {
-            get { return (Brush)GetValue(StrokeProperty); }
-            set { SetValue(StrokeProperty, value); }
-        }
-
-        public double StrokeThickness
-        {
-            get { return (double)GetValue(StrokeThicknessProperty); }
-            set { SetValue(StrokeThicknessProperty, value); }
-        }
-
         protected override void OnRender(DrawingContext dc)
         {
             ChartPlotter plotter = ChartPlotter.Of(this);
             PointCollection points = Points;
-            if (plotter == null || points == null || Stroke == null)
+            if (plotter == null || points == null)
             {
                 return;
             }
@@ -74,7 +54,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             geometry.Freeze();
 
             dc.PushClip(new RectangleGeometry(plotter.PlotArea));
-            dc.DrawGeometry(null, new Pen(Stroke, StrokeThickness), geometry);
+            dc.DrawGeometry(null, new Pen(Brushes.SteelBlue, 1.0), geometry);
             dc.Pop();
         }
     }
