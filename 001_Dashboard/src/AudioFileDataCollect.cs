@@ -7,8 +7,8 @@ namespace Dashboard
     {
         public AudioFileDataCollect()
         {
-            // These handlers are static events and are attached once per instance, so every
-            // additional instance adds another pair of handlers.
+            // These handlers are static events, attached once per instance and detached again by
+            // Shutdown.
             AudioLib.Decode.OnDataReceived += DecodeDataReceived;
             AudioLib.Decode.OnDataStopped += DecodeDataStopped;
         }
@@ -46,6 +46,8 @@ namespace Dashboard
         public override bool Shutdown()
         {
             AudioLib.Decode.Stop();
+            AudioLib.Decode.OnDataReceived -= DecodeDataReceived;
+            AudioLib.Decode.OnDataStopped -= DecodeDataStopped;
             return base.Shutdown();
         }
     }

@@ -367,10 +367,10 @@ namespace Dashboard
 					foreach (string datum in line.Split(','))
 						if (!string.IsNullOrEmpty(datum))
 							lineList.Add(new TraceLine(datum));
-					// A null TraceLine is appended after every space-split piece, even an empty
-					// one. A long zero-filled tail therefore adds one null entry per zero byte,
-					// and " ,bA" gives null, "bA", null.
-					lineList.Add(new TraceLine(null));
+					// A null TraceLine is appended after every piece that holds text, so the
+					// zero-filled tail adds none, and " ,bA" gives "bA", null.
+					if (line.Length > 0)
+						lineList.Add(new TraceLine(null));
 				}
 			}
 		}

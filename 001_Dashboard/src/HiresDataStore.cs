@@ -103,13 +103,13 @@ namespace Dashboard
             // nothing is added.
             while (GetSampleDetails(frameId, frameSampleNumber++, out uint sampleNumber, out uint offset, out uint length))
             {
-                if (currentSequence != sequence)
+                if (currentSequence != sequence || currentSequenceStartTime == DateTime.MinValue)
                 {
                     currentSequence = sequence;
                     // Frame 12 is taken to arrive 65 s after the sequence starts, and each later
                     // frame 5 s after the one before. For example, frame 14 gives ReceiveTime
                     // minus 75 s. The start time is set only by the first frame seen for a new
-                    // sequence.
+                    // sequence, or for the first sequence, whatever its number.
                     currentSequenceStartTime = packet.ReceiveTime.Subtract(TimeSpan.FromSeconds(frameId * 5 + 65));
                 }
                 // There are 60 samples per sequence. For example, sequence 3, sample 24 gives id

@@ -29,9 +29,14 @@ namespace Dashboard
 
         public override bool Shutdown()
         {
-            injectData.Enabled = false;
-            reader.Close();
-            reader = null;
+            // The lock waits for a tick that is reading, so no tick reads a closed reader or
+            // turns the timer back on afterwards.
+            lock (injectData)
+            {
+                injectData.Enabled = false;
+                reader.Close();
+                reader = null;
+            }
             return base.Shutdown();
         }
 
@@ -55,31 +60,34 @@ namespace Dashboard
             // Stopped during processing so a slow tick never overlaps the next; it is re-enabled
             // only after a full packet.
             injectData.Enabled = false;
-            if (reader != null)
+            lock (injectData)
             {
-                byte[] packet;
-
-                try {
-                    packet = reader.ReadBytes(256);
-                }
-                catch (EndOfStreamException)
+                if (reader != null)
                 {
-                    injectData.Enabled = false;
-                    return;
-                }
+                    byte[] packet;
 
-                // ReadBytes returns a short array at end of file instead of throwing, so a partial
-                // tail ends playback.
-                if (packet.Length != 256)
-                {
-                    injectData.Enabled = false;
-                    return;
+                    try {
+                        packet = reader.ReadBytes(256);
+                    }
+                    catch (EndOfStreamException)
+                    {
+                        injectData.Enabled = false;
+                        return;
+                    }
+
+                    // ReadBytes returns a short array at end of file instead of throwing, so a partial
+                    // tail ends playback.
+                    if (packet.Length != 256)
+                    {
+                        injectData.Enabled = false;
+                        return;
+                    }
+                    AddData(packet, 0.0f, 0);
+                    injectData.Enabled = true;
+                    // The interval is reread each packet, so a playback speed change applies on the
+                    // next tick.
+                    injectData.Interval = Properties.Settings.Default.RecPlaybackSpeed;
                 }
-                AddData(packet, 0.0f, 0);
-                injectData.Enabled = true;
-                // The interval is reread each packet, so a playback speed change applies on the
-                // next tick.
-                injectData.Interval = Properties.Settings.Default.RecPlaybackSpeed;
             }
         }
 

@@ -23,6 +23,7 @@ namespace Dashboard
             try
             {
                 parentdashboard = parent;
+                submitrunning = true;
                 warehousethread = new Thread(new ThreadStart(ThreadedSubmit));
                 warehousethread.Start();
             }
@@ -33,8 +34,6 @@ namespace Dashboard
 
         private void ThreadedSubmit()
         {
-            submitrunning = true;
-
             while (submitrunning)
             {
                 // Wait 10 seconds

@@ -72,6 +72,7 @@ namespace Dashboard
         {
             Samples.Clear();
             _hashSamples.Clear();
+            startDateTime = DateTime.MinValue;
             NotifyPropertyChanged(String.Empty);
         }
 

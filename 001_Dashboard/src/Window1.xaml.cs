@@ -372,7 +372,7 @@ namespace Dashboard
                 tvm.TuningDisplayMode = TuningViewModel.TuningDisplayModeEnum.Scale48k;
                 success = vm.StartCapture(tvm.SelectedInputAudioDevice, tvm.SelectedOutputAudioDevice);
                 tvm.TuningUpdatesEnabled = true;
-                // The other sources are disabled even if StartCapture failed; StopSoundcardCapture
+                // The other sources are disabled even if StartCapture failed; unchecking the item
                 // below re-enables them. An exception leaves success false and takes the same
                 // path.
                 CaptureFromFile.IsEnabled = false;
@@ -386,9 +386,8 @@ namespace Dashboard
 
             if (!success)
             {
-                // Stop does not uncheck the menu item, so the Soundcard item stays checked after a
-                // failed start.
-                StopSoundcardCapture(null, null);
+                // Unchecking the item raises Unchecked, which stops the capture.
+                CaptureFromSoundcard.IsChecked = false;
                 MessageBox.Show(this, string.Format("Sorry, unable to capture/playback using audio devices:\n{0}\n{1}\nPlease select a device that supports 96kHz sampling rate or seek help at http://forum.groundstation.example", 
                     tvm.SelectedInputAudioDevice.DisplayName, tvm.SelectedOutputAudioDevice.DisplayName),
                                 "JY1-Sat Dashboard", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -439,11 +438,11 @@ namespace Dashboard
             if (result == true)
             {
                 string fileName = dlg.FileName;
+                // result is reused: it first holds the dialog answer, then the capture outcome,
+                // which stays false if the call throws.
+                result = false;
                 try
                 {
-                    // result is reused: it first holds the dialog answer, then the capture
-                    // outcome, so a cancelled dialog (false) also shows the failure message below.
-                    // If the call throws, result stays true and no message is shown.
                     result = vm.StartAudioFileCapture(fileName);
                     tvm.TuningDisplayMode = TuningViewModel.TuningDisplayModeEnum.Scale96k;
                     tvm.TuningUpdatesEnabled = true;
@@ -455,9 +454,14 @@ namespace Dashboard
 
                 }
             }
+            else
+            {
+                CaptureFromFile.IsChecked = false;
+                return;
+            }
             if (result == false)
             {
-                StopFileCapture(null, null);
+                CaptureFromFile.IsChecked = false;
                 MessageBox.Show(this, "Sorry, unable to capture from file\nPlease try another or seek help at http://forum.groundstation.example", "JY1-Sat Dashboard", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -507,7 +511,7 @@ namespace Dashboard
 
             if (!success)
             {
-                StopDongleCapture(null, null);
+                CaptureFromDongle.IsChecked = false;
                 MessageBox.Show(this, "Sorry, unable to capture using BrasaNix Dongle\nPlease try another device or seek help at http://forum.groundstation.example", "JY1-Sat Dashboard", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }

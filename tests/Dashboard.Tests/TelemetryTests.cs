@@ -94,6 +94,11 @@ namespace Dashboard.Tests
                 Assert.Equal(100 + n, sample.TelemetryValues[DataIndex.WoSunSensorZm].AsRaw);
                 Assert.Equal(500 + n, sample.TelemetryValues[DataIndex.WoSystemCurrent].AsRaw);
             }
+
+            // After Clear, a recording is timed from its own first packet.
+            store.Clear();
+            store.Add(frame.ToPacket(received.AddDays(1)), true);
+            Assert.Equal(received.AddDays(1).AddMinutes(-88), store.Samples[0].CollectTime);
         }
 
         /// <summary>
@@ -107,29 +112,33 @@ namespace Dashboard.Tests
         }
 
         [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void HighResolutionSampleSplitOverTwoFramesIsPutTogether(int timesFrame12Comes)
+        [InlineData(1, 0)]
+        [InlineData(2, 3)]
+        public void HighResolutionSampleSplitOverTwoFramesIsPutTogether(int timesFrame12Comes, uint sequence)
         {
             // Frame 12 holds samples 0-11 and the first 16 bits of sample 12, frame 13 the rest.
-            FrameBuilder frame12 = FrameBuilder.Frame(12, values: Sequence(3));
+            FrameBuilder frame12 = FrameBuilder.Frame(12, values: Sequence(sequence));
             for (int k = 0; k < 12; k++)
             {
                 frame12.Add(HiresSampleBits(k), 0, 132);
             }
             frame12.Add(HiresSampleBits(12), 0, 16);
-            FrameBuilder frame13 = FrameBuilder.Frame(13, values: Sequence(3)).Add(HiresSampleBits(12), 16, 116);
+            FrameBuilder frame13 = FrameBuilder.Frame(13, values: Sequence(sequence)).Add(HiresSampleBits(12), 16, 116);
             HiresDataStore store = new HiresDataStore();
+            DateTime received = new DateTime(2024, 1, 1, 12, 0, 0);
 
             for (int i = 0; i < timesFrame12Comes; i++)
             {
-                store.Add(frame12.ToPacket(), false);
+                store.Add(frame12.ToPacket(received), false);
             }
-            store.Add(frame13.ToPacket(), false);
+            store.Add(frame13.ToPacket(received), false);
 
             Assert.Equal(24, store.Samples.Count);
-            Assert.Equal(305, store.Samples.Single(s => s.Id == 3 * 60 + 5).TelemetryValues[DataIndex.HrSunSensorXp].AsRaw);
-            Dictionary<DataIndex, TelemetryValue> split = store.Samples.Single(s => s.Id == 3 * 60 + 12).TelemetryValues;
+            // Frame 12 comes 65 s after its sequence starts, and sample 5 is taken 5 s after the start.
+            HiresSample fifth = store.Samples.Single(s => s.Id == sequence * 60 + 5);
+            Assert.Equal(305, fifth.TelemetryValues[DataIndex.HrSunSensorXp].AsRaw);
+            Assert.Equal(received.AddSeconds(-60), fifth.CollectTime);
+            Dictionary<DataIndex, TelemetryValue> split = store.Samples.Single(s => s.Id == sequence * 60 + 12).TelemetryValues;
             Assert.Equal(312, split[DataIndex.HrSunSensorXp].AsRaw);
             Assert.Equal(-48, split[DataIndex.HrIMtqMagX].AsDouble);
             Assert.Equal(12, split[DataIndex.HrIMtqMagZ].AsRaw);

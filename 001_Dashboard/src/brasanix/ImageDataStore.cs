@@ -138,10 +138,13 @@ namespace brasanix
             // and is evicted last.
             if (addedNew)
             {
-                this.images.Remove(this.current);
-                this.NotifyPropertyChanged("Images");
-                this.images.Add(this.current);
-                this.NotifyPropertyChanged("Images");
+                lock (this.images)
+                {
+                    this.images.Remove(this.current);
+                    this.NotifyPropertyChanged("Images");
+                    this.images.Add(this.current);
+                    this.NotifyPropertyChanged("Images");
+                }
             }
         }
 
