@@ -132,18 +132,15 @@ namespace brasanix
                     {
                         addedNew = this.current.addChunkAndDecode(chunk);
                     }
-                }
-            }
-            // Removing and re-adding moves the updated entry to the end, so the newest sits last
-            // and is evicted last.
-            if (addedNew)
-            {
-                lock (this.images)
-                {
-                    this.images.Remove(this.current);
-                    this.NotifyPropertyChanged("Images");
-                    this.images.Add(this.current);
-                    this.NotifyPropertyChanged("Images");
+                    // Removing and re-adding moves the updated entry to the end, so the newest
+                    // sits last and is evicted last.
+                    if (addedNew)
+                    {
+                        this.images.Remove(this.current);
+                        this.NotifyPropertyChanged("Images");
+                        this.images.Add(this.current);
+                        this.NotifyPropertyChanged("Images");
+                    }
                 }
             }
         }
