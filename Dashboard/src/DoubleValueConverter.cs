@@ -14,7 +14,6 @@ namespace Dashboard
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            Type t = value.GetType();
             return ((double)value).ToString(@"0");
         }
 

@@ -20,7 +20,6 @@ namespace Dashboard
 
         private ObservableCollection<Fitter> packets = new ObservableCollection<Fitter>();
         private FitterDebug debugFitter = new FitterDebug();
-        private BitStream payloadStream = new BitStream();
 
 
         public ObservableCollection<Fitter> Packets

@@ -236,7 +236,7 @@ namespace Dashboard
 				StateCksum = new RawTelemetryValue(Get8bitsAsUInt(bs), DataIndex.nullvalue);
 				// This byte is still read, even though its value is discarded, so the following
 				// fields stay aligned.
-				_ = new RawTelemetryValue(Get8bitsAsUInt(bs), DataIndex.nullvalue); // byte combining 1 counter for each of the 5 deploys that have occurred
+				Get8bitsAsUInt(bs); // byte combining 1 counter for each of the 5 deploys that have occurred
 				EclipseThresholdCurrent = new RawTelemetryValue(Get16bitsAsUInt(bs), DataIndex.nullvalue);
 				EclipseThresholdVolts = new RawTelemetryValue(Get16bitsAsUInt(bs), DataIndex.nullvalue);
 				EclipseHysteresisCurrent = new RawTelemetryValue(Get16bitsAsUInt(bs), DataIndex.nullvalue);
@@ -253,7 +253,7 @@ namespace Dashboard
 				EclipseCksum = new RawTelemetryValue(Get8bitsAsUInt(bs), DataIndex.nullvalue);
 				// This byte is discarded, but the read must stay to keep the eclipse and safe-mode
 				// blocks aligned.
-				_ = new RawTelemetryValue(Get8bitsAsUInt(bs), DataIndex.nullvalue); // byte combining 31 panic flags
+				Get8bitsAsUInt(bs); // byte combining 31 panic flags
 				// Temperatures are read as signed 16-bit values so that readings below zero show
 				// as negative. Threshold and duration fields use the unsigned reader.
 				SafeEpsTemp0 = new RawTelemetryValue(Get16bitsAsInt(bs), DataIndex.nullvalue);
@@ -278,7 +278,7 @@ namespace Dashboard
 				AntsA3T = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA3B = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				// This spare bit is read and dropped so the A4 flags land on their own bits.
-				_ = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue); // spare
+				Get1bitsAsInt(bs); // spare
 				AntsA4S = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA4T = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA4B = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
@@ -287,7 +287,7 @@ namespace Dashboard
 				AntsA1T = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA1B = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				// This spare bit is read and dropped so the A2 flags land on their own bits.
-				_ = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue); // spare
+				Get1bitsAsInt(bs); // spare
 				AntsA2S = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA2T = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AntsA2B = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
@@ -312,13 +312,13 @@ namespace Dashboard
 				AutoAntsPowerCycle = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AutoErrorDevice = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AutoBootloadFittermsgs = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
-				_ = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue); // spare
+				Get1bitsAsInt(bs); // spare
 				AutoIMtqIdleForce = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AutoIMtqRun = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				// These two unnamed bits are still consumed to keep AutoDelayBoot and the flags
 				// after it on their bits.
-				_ = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
-				_ = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
+				Get1bitsAsInt(bs);
+				Get1bitsAsInt(bs);
 				AutoDelayBoot = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AutoCycleFitterMsgs = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);
 				AutoDebugMode = new BoolOnOffTelemetryValue(Get1bitsAsInt(bs), DataIndex.nullvalue);

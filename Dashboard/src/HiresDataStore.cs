@@ -16,7 +16,6 @@ namespace Dashboard
         private ObservableCollection<HiresSample> _samples = new ObservableCollection<HiresSample>();
         private Hashtable _hashSamples = new Hashtable();
         private DateTime currentSequenceStartTime = DateTime.MinValue;
-        private BitStream payloadStream = new BitStream();
         public HiresDataStore()
         {
             reference.Update(new BitStream(), 0, 0);

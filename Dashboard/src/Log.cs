@@ -32,7 +32,6 @@ namespace Dashboard
                 }
 
                 logfilename = String.Format(@"{0}\Dashboard_{1}.log", Properties.Settings.Default.JY1LoggingPath, DateTime.UtcNow.ToString("yyyy-MM-dd_HH.mm.ss"));
-                String audiofilename = String.Format(@"{0}\AudioLib_{1}.log", Properties.Settings.Default.JY1LoggingPath, DateTime.UtcNow.ToString("yyyy-MM-dd_HH.mm.ss"));
                 try
                 {
                     // False truncates; the timestamp to the second normally keeps names distinct.

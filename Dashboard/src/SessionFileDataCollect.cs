@@ -11,7 +11,6 @@ namespace Dashboard
     {
         BinaryReader reader;
         System.Timers.Timer injectData = new System.Timers.Timer(500);
-        FileInfo[] files = new FileInfo[0];
 
         public SessionFileDataCollect() : base()
         {

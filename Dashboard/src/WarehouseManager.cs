@@ -156,7 +156,6 @@ namespace Dashboard
 
                 using (HttpWebResponse response = (HttpWebResponse)wr.GetResponse())
                 {
-                    string statuscode = response.StatusCode.ToString();
                     return (response.StatusCode.Equals(HttpStatusCode.OK));
                 }
             }

@@ -46,7 +46,6 @@ namespace Dashboard
 
         private ObservableCollection<WholeOrbitSample> _samples = new ObservableCollection<WholeOrbitSample>();
         private System.Collections.Hashtable _hashSamples = new System.Collections.Hashtable();
-        private BitStream payloadStream = new BitStream();
         
 
         public ObservableCollection<WholeOrbitSample> Samples

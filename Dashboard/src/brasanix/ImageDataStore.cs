@@ -18,7 +18,6 @@ namespace brasanix
         ObservableCollection<IUploadable> images;
         const int maximages_local = 100;
         IUploadable current;
-        BitStream payloadStream = new BitStream();
 
         public ImageDataStore()
         {
