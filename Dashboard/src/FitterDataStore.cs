@@ -60,8 +60,8 @@ namespace Dashboard
             byte[] rawBytes = new byte[200];
             // Frames other than FM1 to FM7 and FMDBG keep -1, which PacketName shows as "FM-1".
             int packetNumber = -1;
-            var dataIndex = ((Telemetry.FrameEnum)packet.FrameId);
-            switch (dataIndex)
+            var frameId = (Telemetry.FrameEnum)packet.FrameId;
+            switch (frameId)
             {
                 case Telemetry.FrameEnum.FM1: packetNumber = 1; break;
                 case Telemetry.FrameEnum.FM2: packetNumber = 2; break;

@@ -45,7 +45,7 @@ namespace Dashboard
                 // Check for packets to send
                 int packetcount = packetstore.Count;
 
-                if ( Convert.ToBoolean(Properties.Settings.Default.WarehouseStreamData) && (SettingsValid == true) && (packetcount > 0))
+                if ( Properties.Settings.Default.WarehouseStreamData && (SettingsValid == true) && (packetcount > 0))
                 {
                     int wait = 0;
 
@@ -95,7 +95,7 @@ namespace Dashboard
         {
             get
             {
-                if (!Convert.ToBoolean(Properties.Settings.Default.WarehouseStreamData))
+                if (!Properties.Settings.Default.WarehouseStreamData)
                     return "Disabled";
 
                 if (SettingsValid == false)

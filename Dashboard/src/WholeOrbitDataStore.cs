@@ -92,7 +92,7 @@ namespace Dashboard
         {
             BitStream payloadStream = packet.Telemetry.Payload;
             payloadStream.Position = 0;
-            var sequenceNumber = (uint)packet.Telemetry.SequenceNumber;
+            var sequenceNumber = packet.Telemetry.SequenceNumber;
 
             // Live packets reset the time base on every packet. A recording sets it only from its
             // first packet, so all its samples are timed against that one.
@@ -109,7 +109,7 @@ namespace Dashboard
             int frameSampleNumber = 0;
             // The post-increment walks indices 0 to 7. The loop stops when GetSampleDetails
             // rejects index 8, so a frame yields at most 8 samples.
-            while (GetSampleDetails((int) packet.FrameId, frameSampleNumber++, out sampleId, out offset, out length))
+            while (GetSampleDetails(packet.FrameId, frameSampleNumber++, out sampleId, out offset, out length))
             {
                 Console.WriteLine(string.Format("WOD {0} / {1} / {2} / {3}", packet.FrameId, frameSampleNumber-1, sampleId, sequenceNumber));
                 // Example: sequence 10, frame 0, index 0 gives sampleId 96, so the id is 20 + 96 -

@@ -518,7 +518,7 @@ namespace Dashboard
 
         private void About_Click(object sender, RoutedEventArgs e)
         {
-            WPFAboutBox1 about = new WPFAboutBox1((System.Windows.Window)this);
+            WPFAboutBox1 about = new WPFAboutBox1(this);
             about.ShowDialog();
         }
 
