@@ -86,9 +86,9 @@ namespace Dashboard
             {
                 revision = AudioLib.Library.GetVersion();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e != null) MessageBox.Show("Sorry, unable to start, could not find AudioLib.dll, try running repair from the installer...", "JY1-Sat Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Sorry, unable to start, could not find AudioLib.dll, try running repair from the installer...", "JY1-Sat Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;
             }
@@ -115,9 +115,9 @@ namespace Dashboard
             {
                 revisionaudio = PortAudio.Pa_GetVersion();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e != null) MessageBox.Show("Sorry, unable to start, could not find PortAudio.dll, try running repair from the installer...", "JY1-Sat Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Sorry, unable to start, could not find PortAudio.dll, try running repair from the installer...", "JY1-Sat Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;
             }
@@ -127,9 +127,9 @@ namespace Dashboard
             {
                 ssdvrevision = SsdvLib.Library.GetVersion();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e != null) MessageBox.Show("Sorry, unable to start, could not find ssdv.dll, try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Sorry, unable to start, could not find ssdv.dll, try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;
             }
@@ -139,9 +139,9 @@ namespace Dashboard
             {
                 codec2revision = codec2Lib.Library.GetVersion();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                if (e != null) MessageBox.Show("Sorry, unable to start, could not find codec2.dll, try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Sorry, unable to start, could not find codec2.dll, try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;
             }
@@ -169,11 +169,9 @@ namespace Dashboard
                 return false;
             }
 
-            // The message prints MIN_SSDV_REVISION. It matches MIN_CODEC2_REVISION only while both
-            // constants stay at 1136.
             if ((MIN_CODEC2_REVISION > codec2revision) && (SPECIAL_VERSION != codec2revision))
             {
-                MessageBox.Show("Sorry, wrong version of codec2.dll, found [" + codec2revision + "] but need [" + MIN_SSDV_REVISION + "] try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("Sorry, wrong version of codec2.dll, found [" + codec2revision + "] but need [" + MIN_CODEC2_REVISION + "] try running repair from the installer...", "JY1SAT Dashboard Error", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 return false;
             }

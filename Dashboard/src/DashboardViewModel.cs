@@ -17,7 +17,7 @@ namespace Dashboard
         /// <summary>
         /// The revision of this build, the one Window_Loaded records.
         /// </summary>
-        const long Revision = 1189;
+        internal const long Revision = 1189;
         /// <summary>
         /// Frames 0 to 23 make one cycle; the sequence number counts cycles.
         /// </summary>

@@ -182,7 +182,7 @@ namespace Dashboard
             }
 
             // if we are now running a different revision (could be up or down) and it's not a new install
-            if (!Dashboard.Properties.Settings.Default.LastRunRevision.Equals("1189") && !String.IsNullOrEmpty(prevRevision))
+            if (!Dashboard.Properties.Settings.Default.LastRunRevision.Equals(DashboardViewModel.Revision.ToString()) && !String.IsNullOrEmpty(prevRevision))
             {
                 // Copy all previous settings (the default behaviour upstream)
                 Dashboard.Properties.Settings.Default.Upgrade();
@@ -193,7 +193,7 @@ namespace Dashboard
 
             // This should be the last thing; the previous install is then safely upgraded
 
-            Dashboard.Properties.Settings.Default.LastRunRevision = "1189";
+            Dashboard.Properties.Settings.Default.LastRunRevision = DashboardViewModel.Revision.ToString();
 
             Dashboard.Properties.Settings.Default.Save();
 
