@@ -24,18 +24,18 @@ namespace Dashboard
         /// </summary>
         public override bool Initialise(string audioFileName)
         {
-            bool flag = base.Initialise();
+            bool result = base.Initialise();
 
-            if (flag)
+            if (result)
             {
-                flag = AudioLib.Decode.Initialize();
-                if (flag)
+                result = AudioLib.Decode.Initialize();
+                if (result)
                 {
-                    flag = AudioLib.Decode.Start(audioFileName);
+                    result = AudioLib.Decode.Start(audioFileName);
                 }
             }
 
-            return flag;
+            return result;
         }
 
         protected void DecodeDataReceived(byte[] decodeData, float frequency, int errorCount)

@@ -163,20 +163,20 @@ namespace Dashboard
             // A leading language tag must end at a space within the first 16 characters and
             // contain '-'. A space at index 0 means no tag. Example: "fr-FR Bonjour" gives index
             // 5, tag "fr-FR", and text taken from byte 6.
-            string cc = _message.Substring(0, Math.Min(_message.Length, 16));
+            string languageTag = _message.Substring(0, Math.Min(_message.Length, 16));
 
-            var index = cc.IndexOf(" ");
+            var index = languageTag.IndexOf(" ");
             if(index> 0)
             {
                 var length = index + 1;
-                cc = cc.Substring(0, index);
-                if (cc.Contains("-"))
+                languageTag = languageTag.Substring(0, index);
+                if (languageTag.Contains("-"))
                 {
                     try
                     {
                         // An unknown tag throws here before anything is changed, leaving en-GB,
                         // LeftToRight and the ASCII-filtered text.
-                        var lang = System.Globalization.CultureInfo.GetCultureInfo(cc);
+                        var lang = System.Globalization.CultureInfo.GetCultureInfo(languageTag);
                         if (lang.TextInfo.IsRightToLeft)
                         {
                             _flowDirection = "RightToLeft";

@@ -18,7 +18,7 @@ namespace Dashboard
 		public List<TraceLine> TraceLines { get { return lineList; } set { } }
 		List<TraceLine> lineList = new List<TraceLine>();
 
-		#region Attrbutes
+		#region Attributes
 		public TelemetryValue DtmfRejectedToneCount { get; set; }
 		public TelemetryValue DeployCount0 { get; set; }
 		public TelemetryValue DeployCount1 { get; set; }

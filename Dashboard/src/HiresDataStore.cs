@@ -70,7 +70,7 @@ namespace Dashboard
         public ObservableCollection<HiresSample> Samples { get => _samples; set { } }
         #endregion
 
-        #region INotifyproperryChanged interface
+        #region INotifyPropertyChanged interface
         public void NotifyPropertyChanged(string info)
         {
             if (PropertyChanged != null)

@@ -37,10 +37,10 @@ namespace Dashboard
             this.telemetry.Update(srcPacket.telemetry, false);
         }
 
-        public void Update(byte[] raw, float frequency, int errorCount, DateTime recieveTime)
+        public void Update(byte[] raw, float frequency, int errorCount, DateTime receiveTime)
         {
             this.raw = raw;
-            this.receiveTime = recieveTime;
+            this.receiveTime = receiveTime;
             this.telemetry = new Telemetry(raw);
             this.frameId = telemetry.FrameId;
 

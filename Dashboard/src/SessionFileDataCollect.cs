@@ -15,7 +15,7 @@ namespace Dashboard
         public SessionFileDataCollect() : base()
         {
             // The timer starts disabled; Initialise turns it on after opening the file.
-            injectData.Elapsed += _injectData_Elapsed;
+            injectData.Elapsed += injectData_Elapsed;
         }
 
         public override bool Initialise(string fileName)
@@ -54,7 +54,7 @@ namespace Dashboard
         }
 
 
-        private void _injectData_Elapsed(object sender, ElapsedEventArgs e)
+        private void injectData_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Stopped during processing so a slow tick never overlaps the next; it is re-enabled
             // only after a full packet.

@@ -24,15 +24,15 @@ namespace Dashboard
 
         private void FolderSelectButton_Click(object sender, RoutedEventArgs e)
         {
-            Ookii.Dialogs.Wpf.VistaFolderBrowserDialog foldername = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog();
-            foldername.Description = "JY1Sat Dashboard - Select folder for logging output";
-            foldername.UseDescriptionForTitle = true;
-            foldername.ShowNewFolderButton = true;
-            foldername.SelectedPath = Properties.Settings.Default.JY1LoggingPath;
+            Ookii.Dialogs.Wpf.VistaFolderBrowserDialog folderDialog = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog();
+            folderDialog.Description = "JY1Sat Dashboard - Select folder for logging output";
+            folderDialog.UseDescriptionForTitle = true;
+            folderDialog.ShowNewFolderButton = true;
+            folderDialog.SelectedPath = Properties.Settings.Default.JY1LoggingPath;
 
-            if (foldername.ShowDialog() == true)
+            if (folderDialog.ShowDialog() == true)
             {
-                LoggingPathTextbox.Text = foldername.SelectedPath;
+                LoggingPathTextbox.Text = folderDialog.SelectedPath;
             }
         }
 
@@ -43,15 +43,15 @@ namespace Dashboard
 
         private void ImageFolderSelectButton_Click(object sender, RoutedEventArgs e)
         {
-            Ookii.Dialogs.Wpf.VistaFolderBrowserDialog foldername = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog();
-            foldername.Description = "JY1-Sat Dashboard - Select folder for image cache";
-            foldername.UseDescriptionForTitle = true;
-            foldername.ShowNewFolderButton = true;
-            foldername.SelectedPath = Properties.Settings.Default.ImageCachePath;
+            Ookii.Dialogs.Wpf.VistaFolderBrowserDialog folderDialog = new Ookii.Dialogs.Wpf.VistaFolderBrowserDialog();
+            folderDialog.Description = "JY1-Sat Dashboard - Select folder for image cache";
+            folderDialog.UseDescriptionForTitle = true;
+            folderDialog.ShowNewFolderButton = true;
+            folderDialog.SelectedPath = Properties.Settings.Default.ImageCachePath;
 
-            if (foldername.ShowDialog() == true)
+            if (folderDialog.ShowDialog() == true)
             {
-                ImageCachePathTextbox.Text = foldername.SelectedPath;
+                ImageCachePathTextbox.Text = folderDialog.SelectedPath;
             }
         }
 

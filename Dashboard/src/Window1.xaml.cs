@@ -233,23 +233,23 @@ namespace Dashboard
             tvm.DongleFrequencyInHz = Dashboard.Properties.Settings.Default.JY1DongleFrequency;
             PopulateAudioDeviceList();
             
-            string[] s = Environment.GetCommandLineArgs();
+            string[] args = Environment.GetCommandLineArgs();
             // Arguments are lowered so switches match case-insensitively; they must match the
             // whole argument, for example "/source=dongle".
-            for (int i = 0; i < s.Length; i++)
-                s[i] = s[i].ToLowerInvariant();
-            if (s.Contains("/minimized"))
+            for (int i = 0; i < args.Length; i++)
+                args[i] = args[i].ToLowerInvariant();
+            if (args.Contains("/minimized"))
                 WindowState = System.Windows.WindowState.Minimized;
-            if (s.Contains("/autostart"))
+            if (args.Contains("/autostart"))
             {
                 // Autostart from the dongle only happens when one was already detected; otherwise,
                 // with "/source=dongle", nothing starts. Setting IsChecked raises the Checked
                 // handler, which does the actual start.
-                if (s.Contains("/source=dongle") && !String.IsNullOrEmpty(vm.DongleDetected))
+                if (args.Contains("/source=dongle") && !String.IsNullOrEmpty(vm.DongleDetected))
                 {
                     CaptureFromDongle.IsChecked = true;
                 }
-                else if (s.Contains("/source=soundcard"))
+                else if (args.Contains("/source=soundcard"))
                 {
                     CaptureFromSoundcard.IsChecked = true;
                 }
@@ -547,10 +547,10 @@ namespace Dashboard
         }
         private void Codec2_PlayAudio(object sender, RoutedEventArgs e)
         {
-            Button fitter=sender as Button;
-            if (fitter == null)
+            Button button=sender as Button;
+            if (button == null)
                 return;
-            Codec2Audio codec=fitter.DataContext as Codec2Audio;
+            Codec2Audio codec=button.DataContext as Codec2Audio;
             if (codec == null)
                 return;
             // Reassigning the stream only when it changed keeps SoundPlayer from reloading the
