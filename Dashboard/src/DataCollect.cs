@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 
 namespace Dashboard
@@ -84,7 +83,7 @@ namespace Dashboard
             {
                 lock (workQueue)
                 {
-                    if (workQueue.Count() > 0)
+                    if (workQueue.Count > 0)
                     {
                         workItem = workQueue.Dequeue();
                     }

@@ -146,7 +146,7 @@ namespace Dashboard
                 }
                 else
                 {
-                    builder.Append($" ");
+                    builder.Append(" ");
                 }
             }
 

@@ -68,10 +68,10 @@ namespace brasanix
 
             Stream payload = ((PayloadTelemetryValue)packet.Telemetry.Get(Telemetry.DataIndex.Payload)).AsBitStream;
             payload.Position = 0;
-            var buffer = new byte[200];
+            var buffer = new byte[ChunkBase.Size];
             // Only the first 200 bytes become the chunk; if the payload is shorter, the rest of
             // the buffer stays zero.
-            payload.Read(buffer, 0, 200);
+            payload.Read(buffer, 0, ChunkBase.Size);
             var addedNew = false;
             var chunk = new ChunkBase(buffer);
             if (chunk.HasValidData() && chunk.HasValidIndex())
